@@ -281,23 +281,23 @@ namespace WpfMissMaggie
                 WALLPAPEROPT op;
                 op = new WALLPAPEROPT();
                 op.dwSize = Marshal.SizeOf(op);
-                if (config.Mode == Config.WallPaperMode.WpmCentered)
+                if (config.Mode == Config.WallPaperMode.Center)
                 {
                     op.dwStyle = WPSTYLE.WPSTYLE_CENTER;
                 }
-                else if (config.Mode == Config.WallPaperMode.WpmStretched)
+                else if (config.Mode == Config.WallPaperMode.Stretch)
                 {
                     op.dwStyle = WPSTYLE.WPSTYLE_STRETCH;
                 }
-                else if (config.Mode == Config.WallPaperMode.WpmTiled)
+                else if (config.Mode == Config.WallPaperMode.Tile)
                 {
                     op.dwStyle = WPSTYLE.WPSTYLE_TILE;
                 }
-                else if (config.Mode == Config.WallPaperMode.WpmMaximized)
+                else if (config.Mode == Config.WallPaperMode.CropToFit)
                 {
                     op.dwStyle = WPSTYLE.WPSTYLE_MAXIMIZE;
                 }
-                else if (config.Mode == Config.WallPaperMode.WpmKeepAspect)
+                else if (config.Mode == Config.WallPaperMode.KeepAspect)
                 {
                     op.dwStyle = WPSTYLE.WPSTYLE_KEEPASPECT;
                 }
