@@ -3,7 +3,8 @@
  * either starts a download at once, polls for a connection every second until one appears, or
  * waits for the user. A download runs a plug-in on a worker thread and passes this window to it
  * through Init. The callbacks below update the labels, the preview and the download button, and
- * the end callback sets the wallpaper through the Active Desktop COM interface and may quit.
+ * the end callback sets the wallpaper through the Active Desktop COM interface when auto set is
+ * on (the setting or -s) and may quit.
  * bDownloading is true from the begin callback to the end callback, and while it is true
  * Window_Closing refuses to close.
  */
@@ -334,12 +335,12 @@ namespace WpfMissMaggie
         }
 
         /// <summary>
-        /// An empty strResultFile means no file to use, so the wallpaper is left as it is.
-        /// Otherwise the wallpaper is set on the UI thread before the button is re-enabled.
+        /// An empty strResultFile means no file to use, and with auto set off the wallpaper is not
+        /// changed. Otherwise the wallpaper is set on the UI thread before the button is re-enabled.
         /// </summary>
         public void OnEndDownloading(string strResultFile)
         {
-            if (strResultFile.Length > 0)
+            if (strResultFile.Length > 0 && config.AutoSetWallPaper)
             {
                 this.Dispatcher.Invoke(
                         DispatcherPriority.Normal,
@@ -391,13 +392,7 @@ namespace WpfMissMaggie
             if (labelTitle.Dispatcher.CheckAccess() == false)
             {
                 labelTitle.Dispatcher.Invoke(DispatcherPriority.Send,
-                    new ThreadStart(() =>
-                                    {
-                                        if (config.AutoSetWallPaper == true)
-                                        {
-                                            labelTitle.Content = strTitle;
-                                        }
-                                    }));
+                    new ThreadStart(() => { labelTitle.Content = strTitle; }));
             }
             else
             {
