@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Threading.Tasks;
 using BingStub;
 using MissMaggie;
 using WallPaper.Download;
@@ -86,6 +87,7 @@ public class BingDownloadTests : IDisposable
         File.SetLastWriteTime(file, written);
 
         RecordingHost host = Download();
+        Assert.True(Task.Run(() => { Download(); Download(); }).Wait(10000));
 
         Assert.Contains("progress 图片已存在，无须更新", host.Calls);
         Assert.Equal(written, File.GetLastWriteTime(file));

@@ -159,43 +159,45 @@ namespace WallPaper.Download
 
             //实际下载
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(strImageURL);
-            HttpWebResponse rsp = (HttpWebResponse)req.GetResponse();
-            long length = rsp.ContentLength; //获取图片大小，用于显示进度
+            using (HttpWebResponse rsp = (HttpWebResponse)req.GetResponse())
+            {
+                long length = rsp.ContentLength; //获取图片大小，用于显示进度
             
-            //如果已经存在，且图片大小符合，则不再下载              
-            bool bUpToDate = false;
-            if (File.Exists(strResultFile))
-            {
-                FileInfo fi = new FileInfo(strResultFile);
-                if (fi.Length == length)
+                //如果已经存在，且图片大小符合，则不再下载              
+                bool bUpToDate = false;
+                if (File.Exists(strResultFile))
                 {
-                    //很少会出现文件大小完全一样却文件不正常的情况，所以这里忽略
-                    m_host.OnProgressChanged("图片已存在，无须更新");
-                    bUpToDate = true;
+                    FileInfo fi = new FileInfo(strResultFile);
+                    if (fi.Length == length)
+                    {
+                        //很少会出现文件大小完全一样却文件不正常的情况，所以这里忽略
+                        m_host.OnProgressChanged("图片已存在，无须更新");
+                        bUpToDate = true;
+                    }
                 }
-            }
-            if (!bUpToDate)
-            {
-                m_host.OnProgressChanged(string.Format("正在下载图片({0}/{1})", 0, length));
-
-                Stream stream = rsp.GetResponseStream();
-                Stream writestream = new FileStream(strResultFile, FileMode.Create);
-                long nBytesRead = 0;
-                byte[] bytes = new byte[1024];
-                int nReadSize = stream.Read(bytes, 0, bytes.Length);
-                while (nReadSize > 0)
+                if (!bUpToDate)
                 {
-                    nBytesRead = nReadSize + nBytesRead;
+                    m_host.OnProgressChanged(string.Format("正在下载图片({0}/{1})", 0, length));
 
-                    writestream.Write(bytes, 0, nReadSize);
+                    using (Stream stream = rsp.GetResponseStream())
+                    using (Stream writestream = new FileStream(strResultFile, FileMode.Create))
+                    {
+                        long nBytesRead = 0;
+                        byte[] bytes = new byte[1024];
+                        int nReadSize = stream.Read(bytes, 0, bytes.Length);
+                        while (nReadSize > 0)
+                        {
+                            nBytesRead = nReadSize + nBytesRead;
 
-                    m_host.OnProgressChanged(string.Format("正在下载图片({0}K/{1}K)",
-                        nBytesRead / 1024,
-                        length / 1024));
-                    nReadSize = stream.Read(bytes, 0, bytes.Length);
+                            writestream.Write(bytes, 0, nReadSize);
+
+                            m_host.OnProgressChanged(string.Format("正在下载图片({0}K/{1}K)",
+                                nBytesRead / 1024,
+                                length / 1024));
+                            nReadSize = stream.Read(bytes, 0, bytes.Length);
+                        }
+                    }
                 }
-                writestream.Close();
-                stream.Close();
             }
             return true;
         }

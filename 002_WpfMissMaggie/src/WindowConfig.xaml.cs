@@ -34,8 +34,7 @@ namespace WpfMissMaggie
             #region 判断OS版本
 
             if ((Environment.OSVersion.Platform == PlatformID.Win32NT) &&
-                ((Environment.OSVersion.Version.Major >= 6)
-                && (Environment.OSVersion.Version.Minor == 1)))
+                (Environment.OSVersion.Version >= new Version(6, 1)))
             {
                 m_bWin7 = true;
             }
@@ -145,8 +144,11 @@ namespace WpfMissMaggie
             }
 
             var selItem = (PluginItem)comboBoxPlugins.SelectedItem;
-            string typeName = selItem.TypeName.ToString();
-            config.PluginFileName = typeName;
+            if (selItem != null)
+            {
+                string typeName = selItem.TypeName.ToString();
+                config.PluginFileName = typeName;
+            }
 
             return config;
         }
