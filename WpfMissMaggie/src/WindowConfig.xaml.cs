@@ -57,9 +57,9 @@ namespace WpfMissMaggie
             comboBoxPlugins.Items.Clear();
             RefreshComboBoxPlugins(listPlugin, comboBoxPlugins);
 
-            string m = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
-            string s = Path.Combine(m, "config.xml");
-            var config = Config.LoadFromFile(s);
+            string exeFolder = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+            string configFile = Path.Combine(exeFolder, "config.xml");
+            var config = Config.LoadFromFile(configFile);
             LoadConfig(config);
         }
 
@@ -146,8 +146,7 @@ namespace WpfMissMaggie
             var selItem = (PluginItem)comboBoxPlugins.SelectedItem;
             if (selItem != null)
             {
-                string typeName = selItem.TypeName.ToString();
-                config.PluginFileName = typeName;
+                config.PluginFileName = selItem.TypeName.ToString();
             }
 
             return config;
@@ -157,14 +156,14 @@ namespace WpfMissMaggie
         /// 根据类型名称改变下拉列表的当前项
         /// </summary>
         /// <param name="comboBoxPlugins"></param>
-        /// <param name="p"></param>
-        private void ChangeComboBoxSelectedItem(ComboBox comboBoxPlugins, string p)
+        /// <param name="typeName"></param>
+        private void ChangeComboBoxSelectedItem(ComboBox comboBoxPlugins, string typeName)
         {
             int nCount = comboBoxPlugins.Items.Count;
             for(int i=0; i < nCount; ++i)
             {
                 PluginItem item = (PluginItem)comboBoxPlugins.Items[i];
-                if(item.TypeName.ToString() == p)
+                if(item.TypeName.ToString() == typeName)
                 {
                     comboBoxPlugins.SelectedIndex = i;
                     break;
@@ -208,25 +207,25 @@ namespace WpfMissMaggie
 
         private void buttonOK_Click(object sender, RoutedEventArgs e)
         {
-            var version = Process.GetCurrentProcess().MainModule.FileVersionInfo;
-            string m = Process.GetCurrentProcess().MainModule.FileName;
+            var versionInfo = Process.GetCurrentProcess().MainModule.FileVersionInfo;
+            string exeFile = Process.GetCurrentProcess().MainModule.FileName;
 
             var conf = SaveConfig();
 
             //注册表添加或移除开启启动
             if(conf.AutoStart)
             {
-                RunOnBoot.Set(true, version.ProductName, m);
+                RunOnBoot.Set(true, versionInfo.ProductName, exeFile);
             }
             else
             {
-                RunOnBoot.Set(false, version.ProductName, m);
+                RunOnBoot.Set(false, versionInfo.ProductName, exeFile);
             }
 
-            string d = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+            string exeFolder = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
            
-            string s = Path.Combine(d, "config.xml");
-            Config.SaveToFile(conf, s);
+            string configFile = Path.Combine(exeFolder, "config.xml");
+            Config.SaveToFile(conf, configFile);
 
             DialogResult = true;
         }
@@ -252,8 +251,8 @@ namespace WpfMissMaggie
 
         private void comboBoxPlugins_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var index = ((PluginItem)comboBoxPlugins.SelectedItem).TypeName;
-            var pluginBase = pluginManager.GetPluginBase(index);
+            var type = ((PluginItem)comboBoxPlugins.SelectedItem).TypeName;
+            var pluginBase = pluginManager.GetPluginBase(type);
 
             linkLabelAuthor.Inlines.Clear();
             linkLabelAuthor.Inlines.Add(pluginBase.GetAuthorName());
