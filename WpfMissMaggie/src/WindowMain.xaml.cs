@@ -27,7 +27,6 @@ namespace WpfMissMaggie
     using MissMaggie;
     using WallPaper;
     using WallPaper.Download;
-    using IPlugin = WallPaper.Download.IPlugin;
 
     /// <summary>
     /// WindowMain.xaml 的交互逻辑
@@ -39,7 +38,7 @@ namespace WpfMissMaggie
         /// its tick handler stops it once a connection exists, so it fires the download at most
         /// once.
         /// </summary>
-        DispatcherTimer timerCheckInternat;
+        DispatcherTimer timerCheckInternet;
         /// <summary>
         /// Null until LoadConfig runs in Window_Loaded; every handler that reads it assumes the
         /// window has loaded.
@@ -105,12 +104,12 @@ namespace WpfMissMaggie
         private void LoadConfig()
         {
             string strCurDir;
-            string strIniFile;
+            string strConfigFile;
 
             strCurDir = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
-            strIniFile = Path.Combine(strCurDir, "config.xml");
+            strConfigFile = Path.Combine(strCurDir, "config.xml");
 
-            config = Config.LoadFromFile(strIniFile);
+            config = Config.LoadFromFile(strConfigFile);
         }
 
         private void ButtonConfig_Click(object sender, RoutedEventArgs e)
@@ -231,9 +230,9 @@ namespace WpfMissMaggie
                 Directory.CreateDirectory(config.StoreFolder);
             }
 
-            timerCheckInternat = new DispatcherTimer();
-            timerCheckInternat.Interval = new TimeSpan(0, 0, 1);
-            timerCheckInternat.Tick += new EventHandler(this.timerCheckInternat_Tick);
+            timerCheckInternet = new DispatcherTimer();
+            timerCheckInternet.Interval = new TimeSpan(0, 0, 1);
+            timerCheckInternet.Tick += new EventHandler(this.timerCheckInternet_Tick);
 
             // Minimizing comes before the download check, so an auto download also runs while the
             // window is hidden in the tray.
@@ -253,8 +252,8 @@ namespace WpfMissMaggie
                 {
                     UpdateProgress("建立互联网连接后，可自动开始下载。");
 
-                    timerCheckInternat.IsEnabled = true;
-                    timerCheckInternat.Start();
+                    timerCheckInternet.IsEnabled = true;
+                    timerCheckInternet.Start();
                 }
                 else
                 {
@@ -466,7 +465,7 @@ namespace WpfMissMaggie
         /// download starts, so it cannot fire again. The click handler ignores its arguments, so
         /// nulls are fine.
         /// </summary>
-        private void timerCheckInternat_Tick(object sender, EventArgs e)
+        private void timerCheckInternet_Tick(object sender, EventArgs e)
         {
             int nFlag;
             bool bConnect;
@@ -474,8 +473,8 @@ namespace WpfMissMaggie
             bConnect = InternetGetConnectedState(out nFlag, 0);
             if (bConnect == true)
             {
-                timerCheckInternat.IsEnabled = false;
-                timerCheckInternat.Stop();
+                timerCheckInternet.IsEnabled = false;
+                timerCheckInternet.Stop();
 
                 buttonDownload_Click(null, null);
             }
