@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Net;
-using WallPaper.Download;
 using System.IO;
 using System.Xml;
 
@@ -10,7 +9,6 @@ namespace WallPaper.Download
     public class Bing : IPluginBase, IPlugin
     {
         private IHost m_host;
-        private AppDomain domain = null;
 
         private string url = "http://www.bing.com";
         private string country = "en-ww";
